@@ -12,7 +12,6 @@ using com.obvolor.eportca.interfacedefination;
 using com.obvolor.cusdeci.common.interfacedefination;
 using com.obvolor.qpauth.bll;
 using com.obvolor.qpauth.dao;
-using com.obvolor.EPCF.CommonTool;
 
 namespace com.obvolor.qpauth.view
 {
@@ -474,7 +473,7 @@ namespace com.obvolor.qpauth.view
 		[STAThread]
 		static void Main() 
 		{
-			Application.Run(new SetAgentForm(null, ""));
+			Application.Run(new SetAgentFormNew(null, ""));
 		}
 
 		/// <summary>
