@@ -116,6 +116,7 @@ namespace com.obvolor.qpauth.view
 			{
 				InitializeComponent();
 				AtFirstLoad();
+				LoadListViewData();
 			}
 			else
 			{
@@ -1085,7 +1086,9 @@ namespace com.obvolor.qpauth.view
 				}
 
 				// Perform the sort with these new sort options.
+				ListViewItem focusItem = iFocusIndex < m_lvEmsList.Items.Count ? m_lvEmsList.Items[iFocusIndex] : null;
 				m_lvEmsList.Sort();
+				iFocusIndex = focusItem == null ? iFocusIndex : focusItem.Index;
 			}
 			catch(System.Exception oe)
 			{

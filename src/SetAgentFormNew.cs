@@ -408,6 +408,7 @@ namespace com.obvolor.qpauth.view
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "设置授权";
+            this.Load += new System.EventHandler(this.SetAgentForm_Load);
             this.groupBox4.ResumeLayout(false);
             this.groupBox3.ResumeLayout(false);
             this.groupBox1.ResumeLayout(false);
@@ -471,6 +472,7 @@ namespace com.obvolor.qpauth.view
              {
                  InitializeComponent();
                  AtFirstLoad();
+                 LoadListViewData();
              }
              else
              {              
@@ -1086,9 +1088,10 @@ namespace com.obvolor.qpauth.view
                     lvwColumnSorter.SortColumn = e.Column;
                     lvwColumnSorter.Order = SortOrder.Ascending;
                 }
-                // Sorting reorders the rows, so item indexes, including the one stored in
-                // iFocusIndex, can point at a different manual afterwards.
+                // Sorting reorders the rows, so iFocusIndex follows its manual to the new row.
+                ListViewItem focusItem = iFocusIndex < m_lvEmsList.Items.Count ? m_lvEmsList.Items[iFocusIndex] : null;
                 m_lvEmsList.Sort();
+                iFocusIndex = focusItem == null ? iFocusIndex : focusItem.Index;
             }
             catch (Exception ex)
             {
