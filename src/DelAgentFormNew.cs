@@ -700,8 +700,8 @@ namespace com.obvolor.qpauth.view
 			{
 				DialogResult result;
 				// iHasChanged counts unsaved moves. Choosing Yes saves and sends for the manual
-				// held in strCOP_EMS_NO before iFocusIndex is moved to the new item. The Yes
-				// branch does not refill the card lists, so they still show the earlier manual.
+				// held in strCOP_EMS_NO before iFocusIndex is moved to the new item, then refills
+				// the card lists.
 				if (iHasChanged != 0)
 				{
 					result = MessageBox.Show("是否保存？", "授权信息已更改", MessageBoxButtons.YesNo);
@@ -712,6 +712,10 @@ namespace com.obvolor.qpauth.view
 							iHasChanged = 0;
 							this.DoSaveToDb();
 							this.Send();
+							this.lbxToAssign.Items.Clear();
+							this.lbxAssigned.Items.Clear();
+							this.lbxHaveAuth.Items.Clear();
+							this.FillListBox();
 							break;
 						case(DialogResult.No):
 							this.lbxToAssign.Items.Clear();

@@ -741,12 +741,16 @@ namespace com.obvolor.qpauth.view
                     // 切换焦点，非确定授权先不保存
                     DialogResult result = MessageBox.Show("是否保存？", "授权信息已更改", MessageBoxButtons.YesNoCancel);
                     // Yes saves and sends for the manual at iFocusIndex, which is still the old
-                    // one because iFocusIndex is only updated below.
+                    // one because iFocusIndex is only updated below, then fills the lists anew.
                     if (result == DialogResult.Yes)
                     {
                         iHasChanged = 0;
                         DoSaveToDb();
                         Send();
+                        lbxToAssign.Items.Clear();
+                        lbxAssigned.Items.Clear();
+                        lbxHaveAuth.Items.Clear();
+                        FillListBox();
                     }
                     else if (result == DialogResult.No)
                     {

@@ -161,8 +161,11 @@ namespace com.obvolor.qpauth.tests
 					Pick(form, "TEST-A");
 					Select(form, "lbxToAssign", "C2");
 					Click(form, "btnChooseOne");
-					Assert.Equal("是否保存？", Dialogs(() => Pick(form, "TEST-B"), answer).First());
+					// TEST-B takes the focus, then TEST-A loses the selection: the event that asks.
+					ListView list = Get<ListView>(form, "m_lvEmsList");
+					Assert.Equal("是否保存？", Dialogs(() => { list.Items[1].Focused = true; list.Items[0].Selected = false; }, answer).First());
 					Assert.Equal(answer == DialogResult.Yes, Rows(saved).Contains("TEST-A E0002 C2 " + (module == "set" ? "1" : "3")));
+					Assert.Empty(Items(form, "lbxAssigned"));
 				}
 			}
 		}
