@@ -678,7 +678,7 @@ namespace com.obvolor.qpauth.view
 					// A card goes into lbxHaveAuth when a deletion record already exists for this
 					// card and manual. It is also always added to lbxToAssign, so a card can show
 					// in both lists.
-					int iSelectLength = m_dtOperDelIcInfo.Select("card_code='"+ strCardCode + "' and cop_ems_no ='"+ strCOP_EMS_NO +"'").Length;
+					int iSelectLength = m_dtOperDelIcInfo.Select("card_code='"+ SqlValue(strCardCode) + "' and cop_ems_no ='"+ SqlValue(strCOP_EMS_NO) +"'").Length;
 					//用来保存操作员是否授权卡给报关行
 					if (iSelectLength != 0)	
 					{
@@ -926,7 +926,7 @@ namespace com.obvolor.qpauth.view
 				for (int index=0;index<dt.Rows.Count;index++)
 				{
 					string strCardCode = dt.Rows[index]["card_code"].ToString();
-					int iSelectLength = m_dtOperDelIcInfo.Select("card_code='"+ strCardCode + "' and cop_ems_no ='"+ strCOP_EMS_NO +"'").Length;
+					int iSelectLength = m_dtOperDelIcInfo.Select("card_code='"+ SqlValue(strCardCode) + "' and cop_ems_no ='"+ SqlValue(strCOP_EMS_NO) +"'").Length;
 					//用来保存操作员是否授权卡给报关行
 					if (iSelectLength != 0)	
 					{
@@ -988,9 +988,8 @@ namespace com.obvolor.qpauth.view
 
 			m_lvEmsList.Items.Clear();
 			// Select uses DataTable filter syntax with LIKE wildcards on both sides. The KeyPress
-			// handlers block typed single quotes, which would break this expression, but pasted
-			// text is not filtered.
-			string myStr="ems_no like '%"+strEMS_NO+"%' and cop_ems_no like '%"+strCOP_EMS_NO+"%'";
+			// handlers block typed single quotes, and pasted ones are doubled here.
+			string myStr="ems_no like '%"+SqlValue(strEMS_NO)+"%' and cop_ems_no like '%"+SqlValue(strCOP_EMS_NO)+"%'";
 			foreach(DataRow myRow in m_dtCorpIcInfo.Select(myStr))
 			{
 				string[] str = new string[7];

@@ -711,7 +711,7 @@ namespace com.obvolor.qpauth.view
 					string strCardCode = dtQ.Rows[i]["card_code"].ToString();
 					// A non-zero count means this card already has a saved row for this manual, so
 					// it is shown as already sent.
-					int iRows = m_dtOperIcInfo.Select(" card_code='"+strCardCode+"' and cop_ems_no ='"+strCOP_EMS_NO+"'").Length;
+					int iRows = m_dtOperIcInfo.Select(" card_code='"+EscapeQuote(strCardCode)+"' and cop_ems_no ='"+EscapeQuote(strCOP_EMS_NO)+"'").Length;
 					if (iRows != 0)
 					{
 						lbxHaveAuth.Items.Add(strCardCode);
@@ -957,7 +957,7 @@ namespace com.obvolor.qpauth.view
                 for (int i = 0; i < dtQ.Rows.Count; i++)
                 {
                     string strCardCode = dtQ.Rows[i]["card_code"].ToString();
-                    int iRows = m_dtOperIcInfo.Select(" card_code='" + strCardCode + "' and cop_ems_no ='" + strCOP_EMS_NO + "'").Length;
+                    int iRows = m_dtOperIcInfo.Select(" card_code='" + EscapeQuote(strCardCode) + "' and cop_ems_no ='" + EscapeQuote(strCOP_EMS_NO) + "'").Length;
                     if (iRows != 0)  // 如果等于0，说明没有被授权；不等于0表示被授权了
                     {
                         lbxHaveAuth.Items.Add(strCardCode);
