@@ -581,8 +581,14 @@ namespace com.obvolor.qpauth.view
 					//对口岸用户卡密码进行验证
 					EPortCA myEPortCA = new EPortCA();
 					myEPortCA.Init();//初始化动态规格库
-					resultRead = myEPortCA.AchieveCALink("VERIFYPASSWD",pwd);//VERIFYPASSWD
-					myEPortCA.release();
+					try
+					{
+						resultRead = myEPortCA.AchieveCALink("VERIFYPASSWD",pwd);//VERIFYPASSWD
+					}
+					finally
+					{
+						myEPortCA.release();
+					}
 				
 				}
 				else
@@ -591,8 +597,14 @@ namespace com.obvolor.qpauth.view
 
 					CAInterface = GlbVarible.CAService; 
 					CAInterface.Init();
-					resultRead = CAInterface.AchieveCALink("VERIFYPASSWD", pwd);//VERIFYPASSWD
-					CAInterface.release();
+					try
+					{
+						resultRead = CAInterface.AchieveCALink("VERIFYPASSWD", pwd);//VERIFYPASSWD
+					}
+					finally
+					{
+						CAInterface.release();
+					}
 				}
 
 				bResult = resultRead.blnSucced;

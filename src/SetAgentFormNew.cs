@@ -606,16 +606,28 @@ namespace com.obvolor.qpauth.view
                     EPortCa.Init();
 
                     // The password is checked through the CA link with a VERIFYPASSWD request, and
-                    // the link is released right after the call.
-                    eResult = EPortCa.AchieveCALink(new string[] { "VERIFYPASSWD", pwd });
-                    EPortCa.release();
+                    // the link is released right after the call, even when it throws.
+                    try
+                    {
+                        eResult = EPortCa.AchieveCALink(new string[] { "VERIFYPASSWD", pwd });
+                    }
+                    finally
+                    {
+                        EPortCa.release();
+                    }
                 }
                 else
                 {
                     IEPortCA CAService = GlbVarible.CAService;  //引用提供的接口
                     CAService.Init();    //注册监听器
-                    eResult = CAService.AchieveCALink(new string[] { "VERIFYPASSWD", pwd });
-                    CAService.release();  //释放接口
+                    try
+                    {
+                        eResult = CAService.AchieveCALink(new string[] { "VERIFYPASSWD", pwd });
+                    }
+                    finally
+                    {
+                        CAService.release();  //释放接口
+                    }
                 }
                 // Only blnSucced decides the result. Any exception is shown and counts as a failed
                 // check.
