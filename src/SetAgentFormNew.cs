@@ -887,16 +887,16 @@ namespace com.obvolor.qpauth.view
             {
                 // A card already in the sent list gets no new insert. Only cards new to this
                 // manual are written, and matching is by card text.
-                bool headerrow = true;
+                bool bIsNew = true;
                 for (int j = 0; j < lbxHaveAuth.Items.Count; j++)
                 {
                     if (lbxAssigned.Items[i].ToString() == lbxHaveAuth.Items[j].ToString())
                     {
-                        headerrow = false;
+                        bIsNew = false;
                         break;
                     }
                 }
-                if (headerrow)
+                if (bIsNew)
                 {
                     // Subitem indexes map to list view columns: 3 biz_type, 0 trade_code, 1
                     // cop_ems_no, 2 ems_no, 6 synonym_code, 4 auth_code. New rows always get
@@ -1037,18 +1037,18 @@ namespace com.obvolor.qpauth.view
         {
             for (int i = 0; i < lbxHaveAuth.Items.Count; i++)
             {
-                bool headerrow = true;
+                bool bIsInsert = true;
                 for (int j = 0; j < lbxAssigned.Items.Count; j++)
                 {
                     // These items are compared as object references, while DoSaveToDb compares
                     // their text.
                     if (lbxAssigned.Items[j] == lbxHaveAuth.Items[i])
                     {
-                        headerrow = false;
+                        bIsInsert = false;
                         break;
                     }
                 }
-                if (headerrow)
+                if (bIsInsert)
                 {
                     // Copying a sent card moves it out of the to-assign list, so it is not listed
                     // on both sides.
